@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class LoadingScreen : MonoBehaviour
+{
+    static LoadingScreen Instance;
+
+    void Awake()
+    {
+        if(!Instance)
+            Instance = this;
+        else
+            Destroy(gameObject);
+
+        
+        DontDestroyOnLoad(gameObject);
+
+        Hide();
+    }
+
+    public static void Show()
+    {
+        Instance.gameObject.SetActive(true);
+    }
+    public static void Hide()
+    {
+        Instance.gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MovementDatagram
+{
+    public static void Pack(NetworkObject networkObject, NetworkWriter writer)
+    {
+        writer.Write(networkObject.transform.position);
+    }
+
+    public static void Unpack(NetworkObject networkObject, NetworkReader reader)
+    {
+        var position = reader.ReadVector3();
+    }
+}

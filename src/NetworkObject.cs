@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class NetworkObject : MonoBehaviour
+{
+    public int ID;
+
+    public void SetPosition(Vector3 position)
+    {
+        transform.position = position;
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class NetworkPlayer : NetworkObject
+{
+    Player player;
+
+    void LateUpdate()
+    {
+        
+    }
+}
