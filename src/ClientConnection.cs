@@ -38,6 +38,7 @@ class ClientConnection
                 byte[] data = new byte[1024];
                 Debug.Log("Waiting to recieve message from " + player.name);
                 int dataLength = handler.Receive(data);
+                if(dataLength == 0) break;
                 Debug.Log("Recieved message from: " + player.name);
 
                 NetworkManager.AddJob(() => server.ReadTCPMessage(data, dataLength, handler.RemoteEndPoint));

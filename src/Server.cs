@@ -155,7 +155,7 @@ public class Server
 
         foreach(IPEndPoint socket in clients.Keys)
         {
-            if(NetworkManager.CompareIP(socket, (IPEndPoint)handler.RemoteEndPoint)) continue;
+            if(socket.Equals(handler.RemoteEndPoint)) continue;
             writer.WriteDatagram_ServerConnection(clients[socket].player.id, clients[socket].player.name);
             Debug.Log("Sent player with ID: " + clients[socket].player.id);
         }
@@ -219,6 +219,10 @@ public class Server
 	public void Close()
     {
         isConnected = false;
+
+        var writer = new NetworkWriter();
+        writer.WriteDatagram_ServerDisconnection();
+        SendTCPAll(writer.AsArray());
 
         foreach(var client in clients.Keys)
         {
