@@ -10,5 +10,6 @@ public class MovementDatagram
     public static void Unpack(NetworkObject networkObject, NetworkReader reader)
     {
         var position = reader.ReadVector3();
+        networkObject.SetPosition(position);
     }
 }

@@ -98,6 +98,7 @@ public class NetworkTest : MonoBehaviour
     }
     public void StartListening()
     {
+        udpSocket = new UdpClient(new IPEndPoint(IPAddress.Parse(myIpInput.text), int.Parse(myPortInput.text)));
         listenThread = new Thread(new ThreadStart(() => ThreadMethod()));
         listenThread.Start();
     }
@@ -133,6 +134,7 @@ public class NetworkTest : MonoBehaviour
         messageInput.text = "";
 
         var bytes = writer.AsArray();
+        udpSocket.Send(bytes, bytes.Length, ipInput.text, int.Parse(portInput.text));
     }
 
     IEnumerator GetPublicIP()
