@@ -51,6 +51,7 @@ public class Client
                     {
                         byte[] bytes = new byte[1024];
                         int nBytes = tcpSocket.Receive(bytes);
+                        if(nBytes == 0) break;
                         NetworkManager.AddJob(() => ReadTCPMessage((byte[])bytes.Clone(), nBytes));
 
                         Debug.Log("[CLIENT] Recieved message! Length: " + nBytes);
@@ -78,6 +79,7 @@ public class Client
             { 
                 Debug.Log(e.ToString()); 
             } 
+            isConnected = false;
         }));
         tcpThread.Start();
     }
@@ -147,7 +149,7 @@ public class Client
     }
 	void ConnectToServer(Connection connection)
     {
-        if(connection.ip.ToString().Equals(NetworkManager.MyIP.Address.ToString()))
+        if(connection.ip.ToString().Equals(NetworkManager.MyIP?.Address.ToString()))
         {
             server = new IPEndPoint(connection.lan, connection.port);
             Debug.Log("Connecting to a LAN server: " + connection.lan);
@@ -155,7 +157,7 @@ public class Client
         else
         {
             server = new IPEndPoint(connection.ip, connection.port);
-            Debug.Log("Connecting to an internet server. " + connection.ip.ToString() + " | " + NetworkManager.MyIP.Address.ToString());
+            Debug.Log("Connecting to an internet server. " + connection.ip.ToString() + " | " + NetworkManager.MyIP?.Address.ToString());
         }
 
         StartTCPListenThread(server);
@@ -188,7 +190,7 @@ public class Client
     {
         var writer = new NetworkWriter();
         writer.WriteDatagram_ClientDisconnection();
-        SendTCP(writer.AsArray());
+        if(isConnected) SendTCP(writer.AsArray());
         
         isConnected = false;
 

@@ -9,7 +9,10 @@ public class LoadingScreen : MonoBehaviour
         if(!Instance)
             Instance = this;
         else
+        {
             Destroy(gameObject);
+            return;
+        }
 
         
         DontDestroyOnLoad(gameObject);

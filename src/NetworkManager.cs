@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -16,7 +17,7 @@ public class NetworkManager : MonoBehaviour
 
     public static bool IsServer => Instance.server != null;
 
-    Queue<Action> jobQueue = new Queue<Action>();
+    ConcurrentQueue<Action> jobQueue = new ConcurrentQueue<Action>();
 
     public static Server Server { get => Instance.server; }
     public static Client Client { get => Instance.client; }
@@ -29,8 +30,8 @@ public class NetworkManager : MonoBehaviour
     }
     void Update()
     {
-        while(jobQueue.Count > 0) 
-            jobQueue.Dequeue().Invoke();
+        while(jobQueue.TryDequeue(out var job)) 
+            job.Invoke();
     }
 
     public static void StartServer(int port)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -21,7 +22,7 @@ public class NetworkTest : MonoBehaviour
 
     public TextMeshProUGUI messageBoard;
 
-    Queue<Action> JobQueue = new Queue<Action>();
+    ConcurrentQueue<Action> JobQueue = new ConcurrentQueue<Action>();
 
     bool isConnected = false;
 
@@ -40,9 +41,9 @@ public class NetworkTest : MonoBehaviour
     }
     void Update() 
     {
-        while(JobQueue.Count > 0)
+        while(JobQueue.TryDequeue(out var job))
         {
-            JobQueue.Dequeue().Invoke();
+            job.Invoke();
         }
     }
     void ReadMessage(byte[] data, int dataLength)

@@ -44,7 +44,7 @@ public class PlayerController : MonoBehaviour
         transform.forward * movementInput.y + 
         transform.right * movementInput.x;
             
-        cc.Move(temp * walkSpeed);
+        cc.Move(temp * walkSpeed * Time.deltaTime);
     }
     void CameraMovementUpdate()
     {

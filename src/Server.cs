@@ -183,7 +183,7 @@ public class Server
         {
             var writer = new NetworkWriter();
             writer.WriteDatagram_ServerDisconnection(id);
-            SendTCPAll(writer.AsArray());
+            clients[client].TCPSend(writer.AsArray());
         }
     }
 

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Threading;
 using Xunit;
 
 public class LobbyTests : SceneTest
@@ -11,6 +12,10 @@ public class LobbyTests : SceneTest
         {
             Assert.True(RunUntil(() => bob.Printed("My ID is: 101") && bob.Printed("Room: Ann")));
             Assert.True(RunUntil(() => scene.lobbyRoom.playerList.text == "Bob"));
+            using(var carl = Join("Carl", lookupFails: true))
+            {
+                Assert.True(RunUntil(() => carl.Printed("My ID is: 102") && carl.Printed("Room: Ann\nBob")));
+            }
         }
     }
 
@@ -63,6 +68,15 @@ public class LobbyTests : SceneTest
                 Assert.True(RunUntil(() => dan.Printed("My ID is: 102")));
                 Assert.InRange(watch.ElapsedMilliseconds, 0, 2000);
                 Assert.True(RunUntil(() => scene.lobbyRoom.playerList.text == "Bob\nDan" && bob.Printed("Room: Ann\nDan")));
+                using(var eve = Join("Eve"))
+                {
+                    Assert.True(RunUntil(() => bob.Printed("Room: Ann\nDan\nEve")));
+                    int mark = bob.Mark();
+                    dan.Type("leave");
+                    Assert.True(RunUntil(() => bob.Printed("Room: Ann\nEve", mark)));
+                    Thread.Sleep(200);
+                    Assert.Equal(1, bob.Count("[MSG] Disconnection", mark));
+                }
             }
         }
     }
@@ -78,6 +92,7 @@ public class LobbyTests : SceneTest
 
             Assert.True(RunUntil(() => bob.Printed("Room hidden")));
             Assert.True(RunUntil(() => RoomList() == ""));
+            Assert.False(bob.Printed("Length: 0"));
         }
     }
 }

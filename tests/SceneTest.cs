@@ -46,9 +46,9 @@ public class SceneTest : IDisposable
     }
 
     // Another instance of the start that joins Ann's room from the list.
-    protected Instance Join(string name)
+    protected Instance Join(string name, bool lookupFails = false)
     {
-        var player = new Instance();
+        var player = new Instance(lookupFails);
         player.Type("name " + name);
         player.Type("rooms");
         Assert.True(RunUntil(() => player.Printed("Rooms: 0: Ann")));
@@ -67,10 +67,17 @@ public class SceneTest : IDisposable
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
 
-        public Instance()
+        // lookupFails: its public address check goes to a closed port.
+        public Instance(bool lookupFails)
         {
             var start = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Start.exe");
-            process = Process.Start(new ProcessStartInfo("mono", start + " " + RoomListURL) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            var info = new ProcessStartInfo("mono", start + " " + RoomListURL) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            if(lookupFails)
+            {
+                info.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:1";
+                info.EnvironmentVariables["no_proxy"] = "127.0.0.1";
+            }
+            process = Process.Start(info);
             process.OutputDataReceived += (sender, line) => { lock(output) output.AppendLine(line.Data); };
             process.BeginOutputReadLine();
         }
@@ -86,6 +93,10 @@ public class SceneTest : IDisposable
         public bool Printed(string text, int from = 0)
         {
             lock(output) return output.ToString(from, output.Length - from).Contains(text);
+        }
+        public int Count(string text, int from)
+        {
+            lock(output) return output.ToString(from, output.Length - from).Split(new[] { text }, StringSplitOptions.None).Length - 1;
         }
 
         public void Dispose()

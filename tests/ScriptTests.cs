@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using UnityEngine;
 using Xunit;
 
@@ -29,10 +30,11 @@ public class ScriptTests : SceneTest
 
         scene.Type("look 90 0");
         scene.Type("move 0 1");
-        Engine.Frame();
+        var watch = Stopwatch.StartNew();
+        RunUntil(() => watch.ElapsedMilliseconds >= 500);
         scene.Type("move 0 0");
         Engine.Frame();
-        Assert.Equal(1, player.transform.position.x, 3);
+        Assert.InRange(player.transform.position.x, 0.49f, 1);
         Assert.Equal(0, player.transform.position.z, 3);
 
         scene.Type("look 0 500");

@@ -80,8 +80,12 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<IEnumerator> coroutines = new List<IEnumerator>();
 
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+
         public static void Frame()
         {
+            Time.deltaTime = (float)clock.Elapsed.TotalSeconds;
+            clock.Restart();
             Call(b => !b.awoken, "Awake", b => b.awoken = true);
             Call(b => b.awoken && !b.started, "Start", b => b.started = true);
             Call(b => b.started, "Update");
@@ -207,6 +211,12 @@ namespace UnityEngine
 
         public static float Clamp(float value, float min, float max) => Math.Max(min, Math.Min(max, value));
         public static int Clamp(int value, int min, int max) => Math.Max(min, Math.Min(max, value));
+    }
+
+    // Seconds since the frame before, as the player loop measures them.
+    public static class Time
+    {
+        public static float deltaTime { get; internal set; }
     }
 
     public static class Debug
