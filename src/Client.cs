@@ -52,7 +52,7 @@ public class Client
                         byte[] bytes = new byte[1024];
                         int nBytes = tcpSocket.Receive(bytes);
                         if(nBytes == 0) break;
-                        NetworkManager.AddJob(() => ReadTCPMessage((byte[])bytes.Clone(), nBytes));
+                        NetworkManager.AddJob(() => ReadTCPMessage(bytes, nBytes));
 
                         Debug.Log("[CLIENT] Recieved message! Length: " + nBytes);
                     }

@@ -18,8 +18,7 @@ public class NetworkReader
 
     public int ReadInt32()
     {
-        int value = System.BitConverter.ToInt32(Dequeue(4), 0);
-        return value;
+        return System.BitConverter.ToInt32(Dequeue(4), 0);
     }
     public float ReadFloat()
     {
@@ -37,8 +36,7 @@ public class NetworkReader
             Debug.Log("Invalid string length: " + len);
             len = Mathf.Clamp(len, 0, length);
         }
-        string value = System.Text.Encoding.UTF8.GetString(Dequeue(len));
-        return value;
+        return System.Text.Encoding.UTF8.GetString(Dequeue(len));
     }
 
     byte[] Dequeue(int range)
