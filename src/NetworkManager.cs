@@ -26,7 +26,7 @@ public class NetworkManager : MonoBehaviour
     void Awake()
     {
         Instance = this;
-        StartCoroutine(IEGetPublicIP(ctx => MyIP = new IPEndPoint(ctx, GetCustomPort())));
+        StartCoroutine(IEGetPublicIP(ip => MyIP = new IPEndPoint(ip, GetCustomPort())));
     }
     void Update()
     {

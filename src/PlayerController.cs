@@ -40,11 +40,11 @@ public class PlayerController : MonoBehaviour
 
     void MovementUpdate()
     {
-        var temp = 
+        var direction = 
         transform.forward * movementInput.y + 
         transform.right * movementInput.x;
             
-        cc.Move(temp * walkSpeed * Time.deltaTime);
+        cc.Move(direction * walkSpeed * Time.deltaTime);
     }
     void CameraMovementUpdate()
     {

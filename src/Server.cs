@@ -35,14 +35,14 @@ public class Server
     {
         tcpThread = new Thread(new ThreadStart(() =>
         {
-            IPAddress temp = NetworkManager.GetLANIP();
-            IPEndPoint ipEndPoint = new IPEndPoint(temp, serverPort);
+            IPAddress lanIP = NetworkManager.GetLANIP();
+            IPEndPoint ipEndPoint = new IPEndPoint(lanIP, serverPort);
 
             Debug.Log("My (server) IP: " + ipEndPoint);
             
             try 
             {
-                tcpSocket = new Socket(temp.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                tcpSocket = new Socket(lanIP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 tcpSocket.Bind(ipEndPoint);
                 tcpSocket.Listen(10);
                 
@@ -87,30 +87,30 @@ public class Server
 
 	void SendTCPAll(byte[] data)
     {
-        foreach(IPEndPoint socket in clients.Keys)
+        foreach(var endPoint in clients.Keys)
         {
-            clients[socket].TCPSend(data);
+            clients[endPoint].TCPSend(data);
         }
     }
 	void SendTCPAll(byte[] data, int exceptionID)
 	{
 		if(data.Length < 0) return;
 
-		foreach(IPEndPoint socket in clients.Keys)
+		foreach(var endPoint in clients.Keys)
 		{
-            if(clients[socket].player.id ==  exceptionID)
+            if(clients[endPoint].player.id ==  exceptionID)
                 continue;
             else
-			    clients[socket].TCPSend(data);
+			    clients[endPoint].TCPSend(data);
 		}
 	}
 	void SendUDPAll(byte[] data)
 	{
         if(data.Length < 0) return;
 
-		foreach(IPEndPoint socket in clients.Keys)
+		foreach(IPEndPoint endPoint in clients.Keys)
         {
-			udpSocket.Send(data, data.Length, socket);
+			udpSocket.Send(data, data.Length, endPoint);
         }
 	}
 
@@ -153,11 +153,11 @@ public class Server
         clientConnection.TCPSend(writer.AsArray());
         writer.Clear();
 
-        foreach(IPEndPoint socket in clients.Keys)
+        foreach(var endPoint in clients.Keys)
         {
-            if(socket.Equals(handler.RemoteEndPoint)) continue;
-            writer.WriteDatagram_ServerConnection(clients[socket].player.id, clients[socket].player.name);
-            Debug.Log("Sent player with ID: " + clients[socket].player.id);
+            if(endPoint.Equals(handler.RemoteEndPoint)) continue;
+            writer.WriteDatagram_ServerConnection(clients[endPoint].player.id, clients[endPoint].player.name);
+            Debug.Log("Sent player with ID: " + clients[endPoint].player.id);
         }
         clientConnection.TCPSend(writer.AsArray());
 
@@ -197,9 +197,9 @@ public class Server
         {
             occupied = false;
 
-            foreach(var socket in clients.Keys)
+            foreach(var endPoint in clients.Keys)
             {
-                if(clients.ContainsKey(socket) && clients[socket].player.id == tempID)
+                if(clients.ContainsKey(endPoint) && clients[endPoint].player.id == tempID)
                 {
                     occupied = true;
                     break;
